@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Excel;
+using static Obbelix.Software.NarrowbandConfig.Excel;
 using PlatformTools;
 
 namespace Obbelix.Software.NarrowbandConfig
