@@ -36,6 +36,10 @@ namespace Tests
             Assert.Null(loaded.LoadFromFile(file));
             Assert.Equal(data.Version.ToBinary(), loaded.Version.ToBinary());
             Assert.Equal(data.Payload, loaded.Payload);
+
+            // a file that another program only reads is still read
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.Null(new DfuData().LoadFromFile(file));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Obbelix.Software.NarrowbandConfig;
 using Xunit;
 
@@ -40,6 +41,10 @@ namespace Tests
             Assert.Equal("Дом 5", loaded.Caption);
             Assert.Equal(list.Items.Select(t => new { t.Address, t.Model, t.ReceiverAddress, t.Info.RSSI, t.Info.ReceiveTime }),
                 loaded.Items.Select(t => new { t.Address, t.Model, t.ReceiverAddress, t.Info.RSSI, t.Info.ReceiveTime }));
+
+            // a list that another program only reads is still opened
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.True(new TransmitterList().LoadFromFileBinary(file));
 
             byte[] bytes = File.ReadAllBytes(file);
             Assert.Throws<EndOfStreamException>(() => list.LoadFromStream(new MemoryStream(bytes, 0, bytes.Length - 1)));
@@ -91,7 +96,37 @@ namespace Tests
                 Assert.Equal("2", cells[3, 1].Text);
                 Assert.Equal("200", cells[3, 2].Text);
                 Assert.Equal("", cells[4, 2].Text);
+
+                // the new text holds the old one; a number's shown text differs from its value
+                cells[1, 1].Value = "Дом 5";
+                cells[1, 2].Value = 5;
+                cells[1, 2].Style.Numberformat.Format = "0 \"шт\"";
+                Assert.True(Task.Run(() =>
+                {
+                    new Replace("Дом", "Дом №").Execute(doc["Data"]);
+                    new Replace("шт", "штук").Execute(doc["Data"]);
+                }).Wait(10000));
+                Assert.Equal("Дом № 5", cells[1, 1].Text);
+                Assert.Equal("5 шт", cells[1, 2].Text);
             }
+        }
+
+        sealed class Replace : Excel.ExportElement
+        {
+            readonly string oldPattern, newPattern;
+
+            public Replace(string oldPattern, string newPattern)
+            {
+                this.oldPattern = oldPattern;
+                this.newPattern = newPattern;
+            }
+
+            protected override void Execute()
+            {
+                ReplaceText(oldPattern, newPattern);
+            }
+
+            public override System.Drawing.Size PrefferedSize => new System.Drawing.Size();
         }
 
         [Fact]

@@ -38,14 +38,8 @@ namespace Obbelix.Software.NarrowbandConfig
 				return;
 
 
-			while (true)
-			{
-				var find = FindText(page, oldPattern);
-				if (find.IsEmpty)
-					return;
-
-				page.Cells[find.Y, find.X].Value = page.Cells[find.Y, find.X].Value.ToString().Replace(oldPattern, newPattern);
-			}
+			foreach (var cell in page.Cells.Where(fn => fn.Value != null && fn.Value.ToString().Contains(oldPattern)).ToList())
+				cell.Value = cell.Value.ToString().Replace(oldPattern, newPattern);
 		}
 
 
@@ -275,7 +269,7 @@ namespace Obbelix.Software.NarrowbandConfig
 					for (int j = 0; j < grid.ColumnCount; j++)
 					{
 						var cell = grid[j, i];
-						var cellStyle = cell.HasStyle ? cell.Style : grid.DefaultCellStyle;
+						var cellStyle = cell.InheritedStyle;
 
 
 						range = page.Cells[basePos.Y + i + 1, basePos.X + j];

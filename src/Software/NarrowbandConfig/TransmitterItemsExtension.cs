@@ -74,7 +74,7 @@ namespace Obbelix.Software.NarrowbandConfig
                 throw new ArgumentNullException("fileName");
             try
             {
-                using (FileStream fs = new FileStream(fileName, FileMode.Open))
+                using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 {
                     error = Global.STRING_FILE_BAD_FORMAT;
                     intf.LoadFromStream(fs);

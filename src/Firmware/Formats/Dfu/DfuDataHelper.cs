@@ -87,7 +87,7 @@ namespace Obbelix.Firmware.Formats.Dfu {
                 throw new ArgumentNullException(nameof(filePath));
             }
             try {
-                using (var bin = new FileStream(filePath, FileMode.Open)) {
+                using (var bin = new FileStream(filePath, FileMode.Open, FileAccess.Read)) {
                     var reader = new BinaryReader(bin);
                     if (HeaderEncoding.GetString(reader.ReadBytes(HEADER.Length)) != HEADER) {
                         return "Не корректный заголовок!";
