@@ -126,7 +126,7 @@ namespace Tests
                 ReplaceText(oldPattern, newPattern);
             }
 
-            public override System.Drawing.Size PrefferedSize => new System.Drawing.Size();
+            public override System.Drawing.Size PreferredSize => new System.Drawing.Size();
         }
 
         [Fact]

@@ -76,9 +76,9 @@ namespace Obbelix.Software.NarrowbandConfig
 
 				foreach (var page in Pages)
 				{
-					var postition = FindText(page, tag);
-					if (postition.IsEmpty == false)
-						return new TagPlace(page, postition);
+					var position = FindText(page, tag);
+					if (position.IsEmpty == false)
+						return new TagPlace(page, position);
 				}
 
 				return new TagPlace();
@@ -159,7 +159,7 @@ namespace Obbelix.Software.NarrowbandConfig
 
 
 			protected abstract void Execute();
-			public abstract Size PrefferedSize
+			public abstract Size PreferredSize
 			{
 				get;
 			}
@@ -290,7 +290,7 @@ namespace Obbelix.Software.NarrowbandConfig
 			}
 
 
-			public override Size PrefferedSize
+			public override Size PreferredSize
 			{
 				get
 				{
@@ -338,7 +338,7 @@ namespace Obbelix.Software.NarrowbandConfig
 			}
 
 
-			public override Size PrefferedSize
+			public override Size PreferredSize
 			{
 				get { return size; }
 			}

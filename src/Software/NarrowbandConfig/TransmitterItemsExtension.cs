@@ -190,7 +190,7 @@ namespace Obbelix.Software.NarrowbandConfig
                 range = page.Cells[basePos.Y, basePos.X, basePos.Y + items.Count, basePos.X + headers.Length - 1];
                 MakeBorder(OfficeOpenXml.Style.ExcelBorderStyle.Medium);
             }
-            public override System.Drawing.Size PrefferedSize { get { return new System.Drawing.Size(COLUMNS_COUNT , items.Count + 1); } }
+            public override System.Drawing.Size PreferredSize { get { return new System.Drawing.Size(COLUMNS_COUNT , items.Count + 1); } }
         }
 
         public static bool SaveToFileBinary(this ITransmitterList intf, string fileName)
