@@ -18,18 +18,18 @@ namespace Obbelix.Software.NarrowbandConfig
             if (stream == null || !stream.CanRead)
                 throw new ArgumentException("stream");
             BinaryReader br = new BinaryReader(stream);
-            String cap = br.ReadString();
-            int sl = br.ReadInt32();
+            String caption = br.ReadString();
+            int count = br.ReadInt32();
             List<TransmitterItem> items = new List<TransmitterItem>();
-            for (int i = 0; i < sl; i++)
+            for (int i = 0; i < count; i++)
             {
                 uint uid = br.ReadUInt32();
-                TransmitterItem sti = intf.NewItem(uid);
-                sti.LoadFromStream(br);
-                items.Add(sti);
+                TransmitterItem item = intf.NewItem(uid);
+                item.LoadFromStream(br);
+                items.Add(item);
             }
             intf.Cleared();
-            intf.Caption = cap;
+            intf.Caption = caption;
             intf.Items.Clear();
             intf.Items.AddRange(items);
         }
@@ -100,11 +100,11 @@ namespace Obbelix.Software.NarrowbandConfig
         {
             Document doc = new Document();
             var page = doc.AddPage("Data");
-            var d = new ExportData(new System.Drawing.Point(1, 1), intf.Items);
-            var el = new ExportElements {
-                { d, page }
+            var data = new ExportData(new System.Drawing.Point(1, 1), intf.Items);
+            var elements = new ExportElements {
+                { data, page }
             };
-            return el.ExecuteAndSave(doc, fileName);
+            return elements.ExecuteAndSave(doc, fileName);
         }
 
         class ExportData : ExportPositionElement
