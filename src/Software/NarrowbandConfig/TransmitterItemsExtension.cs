@@ -111,8 +111,8 @@ namespace Obbelix.Software.NarrowbandConfig
         {
             const int COLUMNS_COUNT = 6;
 
-            readonly System.Collections.Generic.List<TransmitterItem> items;
-            public ExportData(System.Drawing.Point basePos, System.Collections.Generic.List<TransmitterItem> items)
+            readonly List<TransmitterItem> items;
+            public ExportData(System.Drawing.Point basePos, List<TransmitterItem> items)
                 : base(basePos)
             {
                 if (items == null)
@@ -178,9 +178,7 @@ namespace Obbelix.Software.NarrowbandConfig
                     MakeCenter();
 
                     range = page.Cells[y, basePos.X + 5];
-                    range.Value = (item.Info.ReceiveTime.ToLongDateString() + item.Info.ReceiveTime.ToLongTimeString()).ToString();
-                    MakeCenter();
-
+                    range.Value = item.Info.ReceiveTime.ToLongDateString() + item.Info.ReceiveTime.ToLongTimeString();
                     MakeCenter();
                 }
 
@@ -220,7 +218,7 @@ namespace Obbelix.Software.NarrowbandConfig
                 Filter = STRING_DIALOG_FILTER_LOAD
             })
             {
-                if (fd.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                if (fd.ShowDialog() != DialogResult.OK)
                     return false;
                 switch (fd.FilterIndex)
                 {
@@ -240,7 +238,7 @@ namespace Obbelix.Software.NarrowbandConfig
                 Filter = STRING_DIALOG_FILTER_SAVE
             })
             {
-                if (fd.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                if (fd.ShowDialog() != DialogResult.OK)
                     return false;
                 switch (fd.FilterIndex)
                 {
@@ -256,7 +254,7 @@ namespace Obbelix.Software.NarrowbandConfig
             }
         }
 
-        public static void CopyItems(this ITransmitterList intf, System.Collections.Generic.IEnumerable<TransmitterItem> source)
+        public static void CopyItems(this ITransmitterList intf, IEnumerable<TransmitterItem> source)
         {
             foreach (TransmitterItem s in source)
             {
@@ -284,7 +282,7 @@ namespace Obbelix.Software.NarrowbandConfig
             var list = intf.Items;
             for (int i = 0; i < list.Count; i++)
             {
-                var current = new System.Collections.Generic.List<TransmitterItem>();
+                var current = new List<TransmitterItem>();
                 current.Add(list[i]);
                 for (int j = list.Count - 1; j > i; j--)
                 {
